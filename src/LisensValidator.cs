@@ -245,7 +245,7 @@ namespace LisensGen
 		{
 			try
 			{
-				FileStream fs = new FileStream(dest+@"\TPLic.lic", FileMode.Create, FileAccess.Write);
+				FileStream fs = new FileStream(Path.Combine(dest, "TPLic.lic"), FileMode.Create, FileAccess.Write);
 				StreamWriter m_streamWriter = new StreamWriter(fs, Encoding.UTF8);
 				m_streamWriter.WriteLine(name);
 				m_streamWriter.WriteLine(key);
