@@ -37,8 +37,7 @@ namespace LisensGen
 			
 			// get ASCII string
 			ASCIIEncoding ascii = new ASCIIEncoding();
-			string txt = ascii.GetString(bytes);
-			return txt;
+			return ascii.GetString(bytes);
 		}
 
 		/// <summary>
@@ -48,7 +47,7 @@ namespace LisensGen
 		public void FromString(string s)
 		{
 			// reset values
-			Values = new bool[64];
+			Values = new bool[Length];
 
 			char[] chars = s.ToCharArray();
 			byte value = 0;
@@ -86,8 +85,7 @@ namespace LisensGen
 		/// <returns></returns>
 		public bool GetValueAsBool(byte index)
 		{
-			bool value = Values[index];
-			return value;
+			return Values[index];
 		}
 
 		/// <summary>
