@@ -246,12 +246,12 @@ namespace LisensGen
 			try
 			{
 				FileStream fs = new FileStream(Path.Combine(dest, "TPLic.lic"), FileMode.Create, FileAccess.Write);
-				StreamWriter m_streamWriter = new StreamWriter(fs, Encoding.UTF8);
-				m_streamWriter.WriteLine(name);
-				m_streamWriter.WriteLine(key);
-				m_streamWriter.WriteLine(licenseNo);
-				m_streamWriter.Flush();
-				m_streamWriter.Close();
+				StreamWriter streamWriter = new StreamWriter(fs, Encoding.UTF8);
+				streamWriter.WriteLine(name);
+				streamWriter.WriteLine(key);
+				streamWriter.WriteLine(licenseNo);
+				streamWriter.Flush();
+				streamWriter.Close();
 				fs.Close();
 			}
 			catch(Exception ex)
