@@ -72,12 +72,12 @@ namespace LisensGen
 				array2.FromString(licenseKey[i]);
 				array2.Xor(ba2);
 
-				// 0..38 enumerates lic options going to SaveToFile
-				for (byte enumInt = 16; enumInt < 38; enumInt++)
+				// bits 16..37 hold the options
+				for (byte pos = 16; pos < 38; pos++)
 				{
-					bool o1 = array.GetValueAsBool(enumInt);
-					bool o2 = array2.GetValueAsBool(enumInt);
-					array.SetValues((o1 || o2), enumInt);
+					bool o1 = array.GetValueAsBool(pos);
+					bool o2 = array2.GetValueAsBool(pos);
+					array.SetValues((o1 || o2), pos);
 				}
 
 				bool o_short1 = array.GetValueAsBool(54);
